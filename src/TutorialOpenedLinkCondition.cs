@@ -1,0 +1,47 @@
+using Rentetor.Tools.Tutorials.Flow;
+using Values;
+using System;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using Rentetor.Extensions.StringExt;
+
+namespace Rentetor.Tools.Tutorials.Introduction
+{
+    /// <summary>
+    /// Checks the opened link against a pattern, as plain substring or regex; _contains sets
+    /// whether a match is wanted.
+    /// </summary>
+    [CreateAssetMenu(fileName = "TutorialOpenedLinkCondition.condition.asset", menuName = "Rentetor/Tutorials/TutorialOpenedLinkCondition")]
+    internal class TutorialOpenedLinkCondition : ATutorialReferenceCondition<string, StringValue>
+    {
+        protected override bool Evaluate(string value)
+        {
+            // No link opened counts as not containing the pattern.
+            if (value.IsNullOrEmpty()) { return !_contains; }
+            
+            var openedLink = _pattern.SafeGetOrDefault(String.Empty);
+            // An empty pattern counts as contained in any link.
+            if (openedLink.IsNullOrEmpty()) { return _contains; }
+            if (!_useRegex) { return _contains == value.Contains(openedLink); }
+            // The regex is rebuilt only when the pattern text changes, avoiding a compile every
+            // evaluation.
+            if (_regex == null || !_regexPattern.SafeEquals(openedLink))
+            {
+                // A 16 ms timeout, about one 60 fps frame, caps one match.
+                _regex = new Regex(openedLink, _regexOption, TimeSpan.FromMilliseconds(16));
+                _regexPattern = openedLink;
+            }
+
+            // Regex result ignores _contains, unlike the substring path.
+            return _regex.IsMatch(value);
+        }
+
+        [SerializeField] private bool _contains = default;
+        [SerializeField] private bool _useRegex = default;
+        [SerializeField] private RegexOptions _regexOption = default;
+        [SerializeField] private StringValueRef _pattern = default;
+        
+        private string _regexPattern = default;
+        private Regex _regex = default;
+    }
+}
