@@ -48,9 +48,9 @@ namespace Rentetor.Tools.Tutorials.Introduction
                 {
                     if (!TryPopValidSpawn(map, lastRoom, spawns, out var node, out var direction))
                     {
-                        // Running out of valid spawns stops the routine here; units already
-                        // spawned are not revealed and the party is not restored.
-                        yield break;
+                        // Running out of valid spawns ends the loop; units already spawned are
+                        // still revealed and the party restored.
+                        break;
                     }
                     
                     // The unit is saved before it is spawned, so save and map stay in step even if

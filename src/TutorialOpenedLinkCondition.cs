@@ -32,8 +32,7 @@ namespace Rentetor.Tools.Tutorials.Introduction
                 _regexPattern = openedLink;
             }
 
-            // Regex result ignores _contains, unlike the substring path.
-            return _regex.IsMatch(value);
+            return _contains == _regex.IsMatch(value);
         }
 
         [SerializeField] private bool _contains = default;
