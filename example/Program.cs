@@ -1,11 +1,9 @@
 using System;
-using System.Collections.Generic;
 using Rentetor.MetalSlug.Missions;
 using Rentetor.MetalSlug.TacticMap;
 using UnityEngine;
 
-// Does Unity's part: builds the scene and runs frames; does what the player does, one batch of frames after each
-// action, and prints what the tutorial changed.
+// Unity's part: builds the scene and runs frames; does what the player does, and prints what each step changed.
 var scene = new TutorialScene();
 TacticMapGraph map = scene.Flow.TacticMap;
 Act("Setup", null, () => $"difficulty {scene.Difficulty.Object}, mission {scene.Mission.Object}, {Party()}"
@@ -37,13 +35,6 @@ string Party() => $"party [{string.Join(", ", scene.Party.GetValue)}], save [{st
 string Nodes() => $"valid nodes [{string.Join(", ", scene.Valid.GetValue.ConvertAll(node => node.ElevatedPosition))}] in {scene.ValidRanges.GetValue.Count} zones, camera at {scene.Camera.transform.position}";
 string Done() => scene.Tutorial.IsDone ? "tutorial done" : "tutorial waiting";
 
-string Units()
-{
-    var lines = new List<string>();
-    foreach (CharacterInstance unit in map.Units)
-    {
-        string place = unit.CurrentNode == null ? "off the map" : $"at {unit.transform.position} facing {unit.View.Direction}";
-        lines.Add($"\n  {unit.Config} {place}, {(unit.gameObject.activeSelf ? "shown" : "hidden")}{(unit.CanAct ? ", can act" : "")}");
-    }
-    return $"{map.Units.Count} units" + string.Concat(lines);
-}
+string Units() => $"{map.Units.Count} units" + string.Concat(map.Units.ConvertAll(unit => $"\n  {unit.Config} "
+    + (unit.CurrentNode == null ? "off the map" : $"at {unit.transform.position} facing {unit.View.Direction}")
+    + (unit.gameObject.activeSelf ? ", shown" : ", hidden") + (unit.CanAct ? ", can act" : "")));

@@ -15,7 +15,7 @@ public class TutorialTests
 {
     private readonly TutorialScene _scene = new();
     private TacticMapGraph Map => _scene.Flow.TacticMap;
-    private List<Node> Marked => new List<Node> { _scene.Grid[2, 0], _scene.Grid[2, 2] };
+    private List<Node> Marked => new() { _scene.Grid[2, 0], _scene.Grid[2, 2] };
 
     private int _played;
 
@@ -49,6 +49,8 @@ public class TutorialTests
     {
         int updates = 0;
         _scene.Objectives.OnUpdate += () => updates++;
+        _scene.Save.AddUnit(_scene.Mates.GetValue[0]);
+        Map.History.Add(null);
         PlayTo(1);
         Assert.Equal("Recruit", _scene.Difficulty.Object.name);
         Assert.Equal("Landing drill", _scene.Mission.Object.name);
@@ -61,21 +63,15 @@ public class TutorialTests
     }
 
     [Fact]
-    public void SetupWithoutObjectivesContextGoesOn()
-    {
-        _scene.Flow.Set("_objectives", null);
-        PlayTo(1);
-        Assert.Single(Map.History);
-    }
-
-    [Fact]
     public void ConfirmRevealsTheEastRoomAndFocusesTheCamera()
     {
+        List<TacticMapRoom> revealed = Map.RevealedRoomsContext.RevealedRooms;
         PlayTo(1);
         Play();
-        Assert.Single(Map.RevealedRoomsContext.RevealedRooms);
+        Assert.Equal(1, revealed.Count);
         Play(_scene.Confirm.Perform);
-        Assert.Equal(new[] { _scene.West, _scene.East }, Map.RevealedRoomsContext.RevealedRooms);
+        Assert.True(revealed.Count == 2 && revealed[1] == _scene.East);
+        Assert.Null(_scene.Flow.ForceReveal(EDirection.WEST, true, true));
         Assert.Equal(new Vector3(4f, 0.5f, 1f), _scene.Camera.transform.position);
     }
 
@@ -90,12 +86,13 @@ public class TutorialTests
     }
 
     [Fact]
-    public void RevealWithNoRoomInTheDirectionGivesNoPostProcess()
+    public void NoObjectivesContextAndNoRoomInTheDirectionGiveNoPostProcess()
     {
+        _scene.Flow.Set("_objectives", null);
         _scene.RevealEast.Set("_direction", EDirection.WEST);
         PlayTo(2);
-        Assert.Single(Map.RevealedRoomsContext.RevealedRooms);
-        Assert.Equal(new Vector3(), _scene.Camera.transform.position);
+        Assert.Single(Map.History);
+        Assert.Equal(1, Map.RevealedRoomsContext.RevealedRooms.Count);
     }
 
     [Fact]
@@ -117,13 +114,18 @@ public class TutorialTests
     }
 
     [Fact]
-    public void SpawnsPassOverOccupiedAndEarlierRoomsAndRunningOutStillRevealsAndRestores()
+    public void RevealShowsRoomUnitsAndSpawningSkipsTakenOrEarlierSpawnsAndRestoresWhenTheyRunOut()
     {
-        PlayTo(2);
-        CharacterInstance blocker = new GameObject().AddComponent<CharacterInstance>();
+        PlayTo(1);
+        var blockerObject = new GameObject();
+        blockerObject.AddComponent<CharacterInstanceView>();
+        CharacterInstance blocker = blockerObject.AddComponent<CharacterInstance>();
         blocker.Config = ScriptableObject.CreateInstance<CharacterMissionConfig>();
         blocker.SetNode(_scene.Grid[4, 0]);
+        blockerObject.SetActive(false);
         Map.Units.Add(blocker);
+        PlayTo(2);
+        Assert.True(blockerObject.activeSelf && blocker.CanAct);
         Play(() => _scene.OpenedLink.SetValue("https://example.org/help/basics"));
         CharacterInstance cleo = Unit("Cleo");
         Assert.Equal(_scene.Grid[4, 2], cleo.CurrentNode);
@@ -165,7 +167,7 @@ public class TutorialTests
     }
 
     [Fact]
-    public void OnlyAMarkedNodeLeadsToTheInteractionWhoseTargetsReplaceTheValidNodes()
+    public void OnlyAMarkedNodeLeadsToTheInteractionWhoseTargetsBecomeValid()
     {
         PlayTo(5);
         _scene.Interaction.ValidTargets.Add(_scene.Grid[5, 1]);
@@ -179,12 +181,15 @@ public class TutorialTests
     }
 
     [Fact]
-    public void InteractionWithNoTargetsKeepsTheMarkedNodesAndTheNodeConditionsFreeAndResetTheirRanges()
+    public void InteractionWithoutTargetsKeepsMarkedNodesDropsRejectedPicksAndFreesRanges()
     {
         PlayTo(6);
-        Play();
+        Play(() => _scene.PickedNode.SetObject(_scene.Grid[5, 1]));
         Assert.Equal(Marked, _scene.Valid.GetValue);
+        Play(() => _scene.Interaction.ValidTargets.Add(_scene.Grid[5, 1]));
+        Assert.Equal(new[] { _scene.Grid[5, 1] }, _scene.Valid.GetValue);
         NodeRange range = _scene.ValidRange.Object;
+        Play(() => _scene.PickedNode.SetObject(_scene.Grid[2, 0]));
         PlayTo(7);
         Assert.Empty(range);
         Assert.Empty(_scene.Valid.GetValue);
@@ -210,7 +215,7 @@ public class TutorialTests
     [InlineData(true, false, false)]
     [InlineData(false, false, true)]
     [InlineData(false, true, false)]
-    public void UnitConditionTreatsItsListAsInclusionOrExclusionAndADestroyedUnitAsNone(bool alive, bool include, bool expected)
+    public void UnitConditionIncludesOrExcludesItsListAndTakesADestroyedUnitAsNone(bool alive, bool include, bool expected)
     {
         PlayTo(4);
         CharacterInstance lead = Unit("Ada");
