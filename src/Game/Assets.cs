@@ -93,15 +93,13 @@ namespace Rentetor.MetalSlug.Fx
 
         public static FxConfig Get(Vector3 position, float duration)
         {
-            FxConfig fx = Pool.Count > 0 ? Pool.Pop() : new FxConfig();
+            FxConfig fx = ObjectPool<FxConfig>.Get();
             fx.Position = position;
             fx.Duration = duration;
             return fx;
         }
 
-        public void Dispose() => Pool.Push(this);
-
-        private static readonly Stack<FxConfig> Pool = new();
+        public void Dispose() => ObjectPool<FxConfig>.Return(this);
     }
 
     public static class FxPlayer

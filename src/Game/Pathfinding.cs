@@ -38,17 +38,15 @@ namespace Rentetor.MetalSlug.Pathfinding
     {
         public event Action OnUpdate;
 
-        public static NodeRange Get() => Pool.Count > 0 ? Pool.Pop() : new NodeRange();
+        public static NodeRange Get() => ObjectPool<NodeRange>.Get();
 
         public void Free()
         {
             Clear();
-            Pool.Push(this);
+            ObjectPool<NodeRange>.Return(this);
         }
 
         public void CallUpdateCallback() => OnUpdate?.Invoke();
-
-        private static readonly Stack<NodeRange> Pool = new();
     }
 
     public class NodeReference : ObjectReference<Node> { }

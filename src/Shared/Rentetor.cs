@@ -38,13 +38,24 @@ namespace Rentetor
     }
 
     /// <summary>
+    /// A free list of reusable objects of one type.
+    /// </summary>
+    public static class ObjectPool<T> where T : new()
+    {
+        public static T Get() => Free.Count > 0 ? Free.Pop() : new T();
+        public static void Return(T item) => Free.Push(item);
+
+        private static readonly Stack<T> Free = new();
+    }
+
+    /// <summary>
     /// A small pool: disposing the scope clears the object and gives it back.
     /// </summary>
     public class Poolable<T> : IDisposable where T : class, new()
     {
         public static Poolable<T> Pool(out T item)
         {
-            item = Free.Count > 0 ? Free.Pop() : new T();
+            item = ObjectPool<T>.Get();
             return new Poolable<T> { _item = item };
         }
 
@@ -52,10 +63,9 @@ namespace Rentetor
         {
             (_item as IList)?.Clear();
             (_item as IDictionary)?.Clear();
-            Free.Push(_item);
+            ObjectPool<T>.Return(_item);
         }
 
-        private static readonly Stack<T> Free = new();
         private T _item;
     }
 
@@ -68,15 +78,13 @@ namespace Rentetor
     {
         public T value;
 
-        public static PoolableWrapper<T> Pool() => Free.Count > 0 ? Free.Pop() : new PoolableWrapper<T>();
+        public static PoolableWrapper<T> Pool() => ObjectPool<PoolableWrapper<T>>.Get();
 
         public void Dispose()
         {
             value = default;
-            Free.Push(this);
+            ObjectPool<PoolableWrapper<T>>.Return(this);
         }
-
-        private static readonly Stack<PoolableWrapper<T>> Free = new();
     }
 
     public class LockUpdateScope : IDisposable
