@@ -28,7 +28,7 @@ using Values;
 internal class TutorialScene
 {
     public Node[,] Grid = new Node[6, 3];
-    public TacticMapRoom West = new TacticMapRoom(), East = new TacticMapRoom();
+    public TacticMapRoom West = new(), East = new();
     public TacticMapFlowManager Flow = Asset<TacticMapFlowManager>();
     public TacticMapCamera Camera = new GameObject().AddComponent<TacticMapCamera>();
     public ObjectivesContext Objectives = Asset<ObjectivesContext>();

@@ -97,7 +97,7 @@ namespace Rentetor.Tools.Tutorials.Introduction {
             _valid.Safe().Clear();
             _validRanges.SafeGetValue()?.FreeAndClear();
             _validRange.SafeGetObject()?.Free();
-            _validRange.Reset();
+            _validRange.Safe()?.Reset();
             _tooltipTargetsRange.SafeGetObject()?.Free();
             _tooltipTargetsRange.Safe()?.Reset();
             base.Deactivate(context);

@@ -196,6 +196,7 @@ public class TutorialTests
         Assert.Empty(_scene.ValidRanges.GetValue);
         Assert.Null(_scene.ValidRange.Object);
         Assert.Null(_scene.TooltipRange.Object);
+        ScriptableObject.CreateInstance<TutorialSelectNode>().Set("_valid", _scene.Valid).DeactivateCondition(null);
     }
 
     [Fact]

@@ -20,7 +20,7 @@ namespace Rentetor
             list.AddRange(other);
         }
 
-        public static bool IdenticalInOrder<T>(this List<T> list, List<T> other) => (list ?? new List<T>()).SequenceEqual(other ?? new List<T>());
+        public static bool IdenticalInOrder<T>(this List<T> list, List<T> other) => list.SequenceEqual(other ?? new List<T>());
 
         public static IDisposable Pool<T>(this IEnumerable<T> sequence, out List<T> list)
         {
