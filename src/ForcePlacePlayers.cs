@@ -24,17 +24,17 @@ namespace Rentetor.Tools.Tutorials.Introduction
             using (_flow.TacticMap.PoolPlayerSpawnsDirections(out Dictionary<Node, EDirection> spawns))
             {
                 int index = 0;
-                foreach (KeyValuePair<Node, EDirection> direction in spawns)
+                foreach (KeyValuePair<Node, EDirection> spawn in spawns)
                 {
                     // More spawns than party members: extra spawns stay empty.
                     if (index >= instances.Count) { yield break; }
                     
                     CharacterInstance agent = instances[index];
                     index++;
-                    agent.SetNode(direction.Key);
+                    agent.SetNode(spawn.Key);
                     
                     CharacterInstanceView agentView = agent.View;
-                    agentView.ResetDirection(direction.Value);
+                    agentView.ResetDirection(spawn.Value);
                     agentView.Show();
                     // Runs after the node and view are set, so listeners see the final placement.
                     agent.CallUpdateCallback();

@@ -23,14 +23,14 @@ namespace Rentetor.Tools.Tutorials.Introduction
     {
         protected override bool PostProcess(out IEnumerator postProcess)
         {
-            var teamMate = _teamUnits.SafeGetValue();
+            var teamMates = _teamUnits.SafeGetValue();
             // Empty or missing team: no routine is started.
-            if (teamMate.IsNullOrEmpty()) { postProcess = null; return false; }
-            postProcess = SpawnAndReveal(teamMate);
+            if (teamMates.IsNullOrEmpty()) { postProcess = null; return false; }
+            postProcess = SpawnAndReveal(teamMates);
             return postProcess != null;
         }
         
-        private IEnumerator SpawnAndReveal(List<CharacterMissionConfig> teamMate)
+        private IEnumerator SpawnAndReveal(List<CharacterMissionConfig> teamMates)
         {
             var map = _flow.TacticMap;
             // Taken before spawning, so the room filter compares against the room revealed when
@@ -40,11 +40,11 @@ namespace Rentetor.Tools.Tutorials.Introduction
             var save = _save.Safe();
             using LockUpdateScope lockSave = save?.LockUpdate();
             using (map.PoolPlayerSpawnsDirections(out Dictionary<Node, Direction> spawns))
-                using (PoolableList<CharacterInstance>.Pool(out var instCharacters))
+                using (PoolableList<CharacterInstance>.Pool(out var instances))
                     using (PoolableList<Node>.Pool(out var nodes))
-                        using (PoolableList<WaitForRentetorCoroutine>.Pool(out var cos))
+                        using (PoolableList<WaitForRentetorCoroutine>.Pool(out var routines))
             {
-                foreach (CharacterMissionConfig mate in teamMate)
+                foreach (CharacterMissionConfig mate in teamMates)
                 {
                     if (!TryPopValidSpawn(map, lastRoom, spawns, out var node, out var direction))
                     {
@@ -64,7 +64,7 @@ namespace Rentetor.Tools.Tutorials.Introduction
 
                         // Optionally gives the fresh unit a new turn so it can act immediately.
                         if (_initAfterSpawn) { yield return agent.NewTurn(); }
-                        instCharacters.AddNotNullNoDuplicate(agent);
+                        instances.AddNotNullNoDuplicate(agent);
                         nodes.AddNotNullNoDuplicate(node);
                     }
                 }
@@ -73,19 +73,19 @@ namespace Rentetor.Tools.Tutorials.Introduction
                 {
                     // Camera focus and reveals run in parallel; the routine waits for all of them
                     // at the end.
-                    CoroutineHelper.StartAndAddRoutine(_flow.Camera.FocusTargets(nodes, _focusImmediate), cos);
+                    CoroutineHelper.StartAndAddRoutine(_flow.Camera.FocusTargets(nodes, _focusImmediate), routines);
                 }
                 
-                foreach (CharacterInstance agent in instCharacters)
+                foreach (CharacterInstance agent in instances)
                 {
-                    CoroutineHelper.StartAndAddRoutine(Reveal(agent), cos);
+                    CoroutineHelper.StartAndAddRoutine(Reveal(agent), routines);
                 }
                 
                 // Characters are restored and the party set before waiting on the reveal
                 // animations.
                 yield return _flow.RestoreCharacters();
                 yield return _flow.ForceSetParty();
-                yield return CoroutineHelper.WaitForRoutines(cos);
+                yield return CoroutineHelper.WaitForRoutines(routines);
             }
         }
 

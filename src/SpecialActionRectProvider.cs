@@ -15,24 +15,24 @@ namespace Rentetor.Tools.Tutorials.Introduction
     {
         public bool TryGetWorldRect(out Rect rect)
         {
-            bool isSomething = false;
+            bool found = false;
             rect = default;
-            foreach (SpecialActionProxy id in _list)
+            foreach (SpecialActionProxy action in _list)
             {
                 // Actions missing from the table or without a rect are skipped.
-                if (!_rectTable.TryGetValue(id, out SpecialActionElement element)
+                if (!_rectTable.TryGetValue(action, out SpecialActionElement element)
                     || !element.TryGetWorldRect(out Rect elementRect))
                 { continue; }
 
                 // The first found rect seeds the result; later ones expand it. False when none was
                 // found.
-                if (isSomething) { rect = rect.Expand(elementRect); continue; }
+                if (found) { rect = rect.Expand(elementRect); continue; }
                 
-                isSomething = true;
+                found = true;
                 rect = elementRect;
             }
 
-            return isSomething;
+            return found;
         }
 
         [SerializeField] private SpecialActionElementTable _rectTable = default;

@@ -19,17 +19,17 @@ namespace Rentetor.Tools.Tutorials.Introduction
             // No link opened counts as not containing the pattern.
             if (value.IsNullOrEmpty()) { return !_contains; }
             
-            var openedLink = _pattern.SafeGetOrDefault(String.Empty);
+            var pattern = _pattern.SafeGetOrDefault(String.Empty);
             // An empty pattern counts as contained in any link.
-            if (openedLink.IsNullOrEmpty()) { return _contains; }
-            if (!_useRegex) { return _contains == value.Contains(openedLink); }
+            if (pattern.IsNullOrEmpty()) { return _contains; }
+            if (!_useRegex) { return _contains == value.Contains(pattern); }
             // The regex is rebuilt only when the pattern text changes, avoiding a compile every
             // evaluation.
-            if (_regex == null || !_regexPattern.SafeEquals(openedLink))
+            if (_regex == null || !_regexPattern.SafeEquals(pattern))
             {
                 // A 16 ms timeout, about one 60 fps frame, caps one match.
-                _regex = new Regex(openedLink, _regexOption, TimeSpan.FromMilliseconds(16));
-                _regexPattern = openedLink;
+                _regex = new Regex(pattern, _regexOption, TimeSpan.FromMilliseconds(16));
+                _regexPattern = pattern;
             }
 
             return _contains == _regex.IsMatch(value);
