@@ -122,12 +122,12 @@ namespace Rentetor.Tools.Tutorials.Introduction
         private IEnumerator Reveal(CharacterInstance agent)
         {
             var transform = agent.transform;
-            transform.SetPosY(transform.position.y + (float)_verticalOffset);
+            transform.SetPosY(transform.position.y + _verticalOffset);
             agent.Show();
 
             using (FxConfig fx = _onTouchGroundFx.Get(agent.CurrentNode.ElevatedPosition))
             {
-                yield return transform.LerpPosition((float)_revealDuration, agent.CurrentNode.ElevatedPosition, (AnimationCurve)_revealCurve);
+                yield return transform.LerpPosition(_revealDuration, agent.CurrentNode.ElevatedPosition, _revealCurve);
                 yield return FxPlayer.Play(fx);
             }
         }
