@@ -36,17 +36,17 @@ namespace Rentetor.Tools.Tutorials.Introduction {
         [SerializeField]
         private bool _allowOccupied = true;
         /// <summary>
-        /// "The <see cref="NodeListValue"/> instance in which to store the valid <see cref="Node"/>."
+        /// The <see cref="NodeListValue"/> instance in which to store the valid <see cref="Node"/>.
         /// </summary>
         [SerializeField]
         private NodeListValue _valid;
         /// <summary>
-        /// "The <see cref="NodeRangeReference"/> instance in which to store the valid <see cref="Node"/> as a single <see cref="NodeRange"/>."
+        /// The <see cref="NodeRangeReference"/> instance in which to store the valid <see cref="Node"/> as a single <see cref="NodeRange"/>.
         /// </summary>
         [SerializeField]
         private NodeRangeReference _validRange;
         /// <summary>
-        /// "The <see cref="NodeRangeList"/> instance in which to store the valid <see cref="Node"/> as a list of connex <see cref="NodeRange"/>."
+        /// The <see cref="NodeRangeList"/> instance in which to store the valid <see cref="Node"/> as a list of connex <see cref="NodeRange"/>.
         /// </summary>
         [SerializeField]
         private NodeRangeList _validRanges;
@@ -82,7 +82,7 @@ namespace Rentetor.Tools.Tutorials.Introduction {
                     if(tooltipTargets.IsNullOrEmpty()) {
                         tooltipTargets.Synchronize(nodes);
                     }
-                    SetUpTooltipTargets(tooltipTargets);
+                    SetupTooltipTargets(tooltipTargets);
                 }
         }
 
@@ -136,7 +136,7 @@ namespace Rentetor.Tools.Tutorials.Introduction {
             }
         }
 
-        protected void SetUpTooltipTargets(List<Node> tooltipTargets) {
+        protected void SetupTooltipTargets(List<Node> tooltipTargets) {
             if(_tooltipTargetsRange.IsNotNull()) {
                 var range = _tooltipTargetsRange.Object ?? NodeRange.Get();
                 range.Synchronize(tooltipTargets);

@@ -15,7 +15,7 @@ namespace Rentetor.Tools.Tutorials.Introduction {
     [CreateAssetMenu(fileName = "TutorialSelectWeaponInstance.condition.asset", menuName = "Rentetor/Tutorials/TutorialSelectWeaponInstance")]
     internal class TutorialSelectWeaponInstance : ATutorialReferenceCondition<WeaponInstance, MetalSlug.TacticMap.Weapons.WeaponInstanceReference> {
         /// <summary>
-        /// "<see cref="_entries"/> is the list to use to evaluate the condition, <see cref="_include"/> indicates whether to validate its content (if <see cref="_include"/> is <see langword="True"/>) or invalidate it (if <see cref="_include"/> is <see langword="False"/>)."
+        /// <see cref="_entries"/> is the list to use to evaluate the condition, <see cref="_include"/> indicates whether to validate its content (if <see cref="_include"/> is <see langword="True"/>) or invalidate it (if <see cref="_include"/> is <see langword="False"/>).
         /// </summary>
         [SerializeField]
         private List<WeaponSystem> _entries;
